@@ -10,29 +10,25 @@ using Microsoft.Maui.Controls.Internals;
 
 namespace Phone;
 
-public static class Devices
+static class Devices
 {
-	public static List<string> Launched { get; } = [];
+	internal static Queue<(AlertArguments Arguments, TaskCompletionSource<bool> Answer)> Alerts { get; } = new();
 
-	public static Queue<(AlertArguments Arguments, TaskCompletionSource<bool> Answer)> Alerts { get; } = new();
-
-	public static string? ClipboardText => clipboard.Text;
-
-	static readonly ClipboardStandIn clipboard = new();
-
-	public static void Plug(Location? position)
+	static Devices()
 	{
-		Launched.Clear();
-		Alerts.Clear();
-		clipboard.Text = null;
-		SetDefault(typeof(Geolocation), new Gps(position));
-		SetDefault(typeof(Launcher), new LauncherStandIn());
-		SetDefault(typeof(Clipboard), clipboard);
-		typeof(AppInfo).GetMethod("SetCurrent", BindingFlags.Static | BindingFlags.NonPublic)!.Invoke(null, [new AppInfoStandIn()]);
 		DependencyService.RegisterSingleton<IFontNamedSizeService>(new FontSizes());
 		new Harmony("phone.permissions").Patch(
 			typeof(Permissions.BasePlatformPermission).GetMethod(nameof(Permissions.BasePlatformPermission.RequestAsync)),
 			prefix: new HarmonyMethod(typeof(Devices).GetMethod(nameof(PermissionPrompt), BindingFlags.Static | BindingFlags.NonPublic)));
+	}
+
+	public static void Plug(Location? position)
+	{
+		Alerts.Clear();
+		SetDefault(typeof(Geolocation), new Gps(position));
+		SetDefault(typeof(Launcher), new LauncherStandIn());
+		SetDefault(typeof(Clipboard), new ClipboardStandIn());
+		typeof(AppInfo).GetMethod("SetCurrent", BindingFlags.Static | BindingFlags.NonPublic)!.Invoke(null, [new AppInfoStandIn()]);
 	}
 
 	static void SetDefault(Type type, object device) =>
@@ -46,6 +42,7 @@ public static class Devices
 		return false;
 	}
 
+	/// <summary>Answered after the prompt, on a later turn of the UI thread, as on a phone.</summary>
 	static async Task<PermissionStatus> Granted()
 	{
 		await Task.Yield();
@@ -104,7 +101,6 @@ public static class Devices
 		public Task<bool> OpenAsync(Uri uri)
 		{
 			Console.WriteLine("launcher: opens " + uri.OriginalString);
-			Launched.Add(uri.OriginalString);
 			return Task.FromResult(true);
 		}
 
@@ -113,20 +109,21 @@ public static class Devices
 		public Task<bool> TryOpenAsync(Uri uri) => throw new NotImplementedException();
 	}
 
+	/// <summary>The clipboard: keeps the text it is given.</summary>
 	class ClipboardStandIn : IClipboard
 	{
-		public string? Text;
+		string? text;
 
 		public Task SetTextAsync(string? text)
 		{
 			Console.WriteLine("clipboard: " + text);
-			Text = text;
+			this.text = text;
 			return Task.CompletedTask;
 		}
 
-		public bool HasText => Text != null;
+		public bool HasText => text != null;
 		public event EventHandler<EventArgs> ClipboardContentChanged { add { } remove { } }
-		public Task<string?> GetTextAsync() => Task.FromResult(Text);
+		public Task<string?> GetTextAsync() => Task.FromResult(text);
 	}
 
 	/// <summary>The installed app's name and version, as its project file declares them.</summary>

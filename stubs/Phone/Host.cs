@@ -17,6 +17,7 @@ public static class Host
 
 	public static WebViewStandIn Web { get; private set; } = null!;
 
+	/// <summary>Starts the app as the platform does; without a position, location is off.</summary>
 	public static void Start(Location? position)
 	{
 		ui = new UiThread();
@@ -47,7 +48,8 @@ public static class Host
 		Console.WriteLine(Screen());
 	}
 
-	static void Act(string line)
+	/// <summary>Acts on one input line, without waiting for what it starts.</summary>
+	public static void Act(string line)
 	{
 		if (Devices.Alerts.Count > 0)
 		{
