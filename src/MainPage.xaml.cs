@@ -14,6 +14,7 @@ using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using static Microsoft.Maui.ApplicationModel.Permissions;
 using System.Threading.Tasks;
+using System.Globalization;
 
 
 namespace WelvoBex;
@@ -534,13 +535,19 @@ public partial class MainPage : ContentPage
 
     /// <summary>
     /// Opens mapLocation outside the app, with no back click; before the first fix it passes the
-    /// not-found text.
+    /// not-found text, which the launcher refuses, and that failure is ignored.
     /// </summary>
     private async void OnGoogleMaps(object sender, EventArgs e)
     {
         goBack();
         var g = mapLocation;
-        await Launcher.OpenAsync($"{g}");
+        try
+        {
+            await Launcher.OpenAsync($"{g}");
+        }
+        catch
+        {
+        }
     }
 
     private async void OnMapReload(object sender, EventArgs e)
@@ -674,8 +681,8 @@ public partial class MainPage : ContentPage
 
     /// <summary>
     /// With location off, repeats OnAppearing's prompt and returns without a fix. Otherwise
-    /// requests a medium-accuracy fix with a ten-second timeout. Exceptions from the request are
-    /// not caught here and reach the caller, while finally still resets the flag.
+    /// requests a medium-accuracy fix with a ten-second timeout. A failed request (permission
+    /// denied, no location service) is ignored and keeps the previous fix; finally resets the flag.
     /// </summary>
     public async Task GetCurrentLocation()
     {
@@ -701,11 +708,11 @@ public partial class MainPage : ContentPage
             // ændring til IOS
             if (location != null)
             {
-                // Before the new request, the previous fix is written into the strings unrounded
-                // and in the current culture's number format; the block below overwrites them once
-                // the new fix arrives.
-                mapLocation = "https://maps.google.com/?q=" + (location.Latitude).ToString() + "," + location.Longitude.ToString();
-                myLocation = string.Format($"Latitude: {location.Latitude}, Longitude: {location.Longitude}");
+                // Before the new request, the previous fix is written into the strings unrounded,
+                // with dots as decimal separators; the block below overwrites them once the new fix
+                // arrives.
+                mapLocation = "https://maps.google.com/?q=" + (location.Latitude).ToString(CultureInfo.InvariantCulture) + "," + location.Longitude.ToString(CultureInfo.InvariantCulture);
+                myLocation = string.Format(FormattableString.Invariant($"Latitude: {location.Latitude}, Longitude: {location.Longitude}"));
             }
 
 
@@ -728,6 +735,9 @@ public partial class MainPage : ContentPage
             }
 
 
+        }
+        catch
+        {
         }
         finally
         {

@@ -22,9 +22,12 @@ static class Devices
 			prefix: new HarmonyMethod(typeof(Devices).GetMethod(nameof(PermissionPrompt), BindingFlags.Static | BindingFlags.NonPublic)));
 	}
 
-	public static void Plug(Location? position)
+	static bool denied;
+
+	public static void Plug(Location? position, bool locationDenied)
 	{
 		Alerts.Clear();
+		denied = locationDenied;
 		SetDefault(typeof(Geolocation), new Gps(position));
 		SetDefault(typeof(Launcher), new LauncherStandIn());
 		SetDefault(typeof(Clipboard), new ClipboardStandIn());
@@ -34,19 +37,19 @@ static class Devices
 	static void SetDefault(Type type, object device) =>
 		type.GetMethod("SetDefault", BindingFlags.Static | BindingFlags.NonPublic)!.Invoke(null, [device]);
 
-	/// <summary>The permission prompt: prints what is asked, and the user allows it.</summary>
+	/// <summary>The permission prompt: prints what is asked, and the user allows it unless the phone started with location denied.</summary>
 	static bool PermissionPrompt(Permissions.BasePermission __instance, ref Task<PermissionStatus> __result)
 	{
-		Console.WriteLine($"permission: {__instance.GetType().Name} asked, granted");
-		__result = Granted();
+		Console.WriteLine($"permission: {__instance.GetType().Name} asked, {(denied ? "denied" : "granted")}");
+		__result = Answered();
 		return false;
 	}
 
 	/// <summary>Answered after the prompt, on a later turn of the UI thread, as on a phone.</summary>
-	static async Task<PermissionStatus> Granted()
+	static async Task<PermissionStatus> Answered()
 	{
 		await Task.Yield();
-		return PermissionStatus.Granted;
+		return denied ? PermissionStatus.Denied : PermissionStatus.Granted;
 	}
 
 	/// <summary>An alert dialog: it stays up until an input line gives its accept or cancel text.</summary>
@@ -69,7 +72,7 @@ static class Devices
 		answer.SetResult(line == arguments.Accept);
 	}
 
-	/// <summary>The GPS: location is on when the phone has a position, and a fix arrives later.</summary>
+	/// <summary>The GPS: location is on when the phone has a position, and a fix arrives later; without the permission a request fails.</summary>
 	class Gps(Location? position) : IGeolocation
 	{
 		public bool IsEnabled => position != null;
@@ -78,6 +81,11 @@ static class Devices
 		{
 			Console.WriteLine($"gps: {request.DesiredAccuracy} fix requested");
 			await Task.Yield();
+			if (denied)
+			{
+				Console.WriteLine("gps: permission denied, request fails");
+				throw new PermissionException("LocationWhenInUse permission was not granted: Denied");
+			}
 			if (cancelToken.IsCancellationRequested)
 			{
 				Console.WriteLine("gps: request cancelled, no fix");

@@ -18,11 +18,11 @@ public static class Host
 	public static WebViewStandIn Web { get; private set; } = null!;
 
 	/// <summary>Starts the app as the platform does; without a position, location is off.</summary>
-	public static void Start(Location? position)
+	public static void Start(Location? position, bool locationDenied = false)
 	{
 		ui = new UiThread();
 		SynchronizationContext.SetSynchronizationContext(ui);
-		Devices.Plug(position);
+		Devices.Plug(position, locationDenied);
 		Run(() =>
 		{
 			var app = MauiProgram.CreateMauiApp();

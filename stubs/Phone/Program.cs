@@ -1,7 +1,7 @@
 /*
  * Stand-in for the phone itself: starts the app the way the platform does, then reads one input
  * line at a time (a button's text, a picker item, a link, an alert answer) and prints the screen.
- * Usage: dotnet run --project stubs/Phone -- [--position LAT,LON]
+ * Usage: dotnet run --project stubs/Phone -- [--position LAT,LON] [--deny-location]
  */
 using System.Globalization;
 
@@ -15,7 +15,7 @@ if (at >= 0)
 
 try
 {
-	Phone.Host.Start(position);
+	Phone.Host.Start(position, args.Contains("--deny-location"));
 	for (var line = Console.ReadLine(); line != null; line = Console.ReadLine())
 	{
 		Phone.Host.Input(line);

@@ -24,15 +24,24 @@ public class JobTests : PhoneTest
 		{
 			Start();
 			Tap("SOS", "SMS med lokation");
+			var printed = Printed();
+			Assert.Contains("gps: Medium fix requested", printed);
+			Assert.Contains($"clipboard: Min lokation:\nLatitude: 55.6761235, Longitude: 12.568337\n\n{MapsLink}\n", printed);
+
+			// A request that brings no fix keeps the previous one, unrounded but still with dots.
+			Host.Run(() =>
+			{
+				Host.Act("Mere");
+				Host.Page.CancelRequest();
+			});
+			Tap("SMS med lokation");
 		}
 		finally
 		{
 			CultureInfo.CurrentCulture = culture;
 		}
 
-		var printed = Printed();
-		Assert.Contains("gps: Medium fix requested", printed);
-		Assert.Contains($"clipboard: Min lokation:\nLatitude: 55.6761235, Longitude: 12.568337\n\n{MapsLink}\n", printed);
+		Assert.Contains("clipboard: Min lokation:\nLatitude: 55.676123456, Longitude: 12.568337\n\nhttps://maps.google.com/?q=55.676123456,12.568337\n", Printed());
 	}
 
 	[Theory]

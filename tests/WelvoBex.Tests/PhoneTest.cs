@@ -18,8 +18,8 @@ public abstract class PhoneTest : IDisposable
 
 	public void Dispose() => Console.SetOut(console);
 
-	protected static void Start(bool locationOn = true) =>
-		Host.Start(locationOn ? new Location(55.676123456, 12.568337) : null);
+	protected static void Start(bool locationOn = true, bool locationDenied = false) =>
+		Host.Start(locationOn ? new Location(55.676123456, 12.568337) : null, locationDenied);
 
 	protected static void Tap(params string[] lines)
 	{

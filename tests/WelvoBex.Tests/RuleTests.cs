@@ -42,6 +42,22 @@ public class RuleTests : PhoneTest
 
 		Assert.Equal("https://www.yr.no/nb/kart/vind", Shown);
 		Assert.DoesNotContain("gps:", Printed());
+
+		// Google has no position to open yet; the launcher refuses the not-found text.
+		Tap("Kort", "Google", "Fortsæt");
+		Assert.DoesNotContain("launcher:", Printed());
+	}
+
+	[Fact]
+	public void LocationDenied_FailedRequestsKeepTheNotFoundTextAndTheAppGoesOn()
+	{
+		Start(locationDenied: true);
+
+		Tap("Kort", "YR", "SOS");
+
+		Assert.Equal("https://www.yr.no/nb/kart/vind", Shown);
+		Assert.Contains("gps: permission denied, request fails", Printed());
+		Assert.Contains("lokation ikke fundet", Host.Screen());
 	}
 
 	[Fact]
