@@ -141,7 +141,6 @@ public partial class MainPage : ContentPage
         // ten-second timeout set in GetCurrentLocation.
         await GetCurrentLocation();
 
-        string myUrl = e.Url;
         // Intent and market links: the WebView steps back one page, or loads the DMI radar page
         // when it has no history, and the link goes to the launcher; launcher failures are
         // ignored.
@@ -157,7 +156,7 @@ public partial class MainPage : ContentPage
             }
             try
                 { 
-                await Launcher.OpenAsync(myUrl);
+                await Launcher.OpenAsync(e.Url);
             }
             catch
             {
@@ -176,7 +175,7 @@ public partial class MainPage : ContentPage
             }
             try
             { 
-                await Launcher.OpenAsync(myUrl);
+                await Launcher.OpenAsync(e.Url);
             }
             catch
             {
@@ -224,7 +223,7 @@ public partial class MainPage : ContentPage
             }
             try
             { 
-                await Launcher.OpenAsync(myUrl);
+                await Launcher.OpenAsync(e.Url);
             }
             catch
             {
@@ -239,7 +238,7 @@ public partial class MainPage : ContentPage
             }
             try
             { 
-                await Launcher.OpenAsync(myUrl);
+                await Launcher.OpenAsync(e.Url);
             }
             catch
             {
@@ -261,7 +260,7 @@ public partial class MainPage : ContentPage
 
             try
             {
-                await Launcher.OpenAsync(myUrl);
+                await Launcher.OpenAsync(e.Url);
             }
             catch
             {
@@ -357,7 +356,6 @@ public partial class MainPage : ContentPage
     /// </summary>
     private async void OnSendMail(object sender, EventArgs e)
     {
-        UriBuilder builder = new UriBuilder();
         string mailtxt = "Min lokation\n" + myLocation + "\n\n";
         await Launcher.OpenAsync("mailto:minven?subject=Min lokation er &body=" + mailtxt);
         // kopiere til udklipsholder
@@ -399,9 +397,7 @@ public partial class MainPage : ContentPage
     private async void OnAbout(object sender, EventArgs e)
     {
         string name = AppInfo.Current.Name;
-        string package = AppInfo.Current.PackageName;
         string version = AppInfo.Current.VersionString;
-        string build = AppInfo.Current.BuildString;
 
         bool answer = await DisplayAlertAsync("Om appen", "Navn: " + name + Environment.NewLine
                                     + "Version: " + version + Environment.NewLine
@@ -540,10 +536,9 @@ public partial class MainPage : ContentPage
     private async void OnGoogleMaps(object sender, EventArgs e)
     {
         goBack();
-        var g = mapLocation;
         try
         {
-            await Launcher.OpenAsync($"{g}");
+            await Launcher.OpenAsync(mapLocation);
         }
         catch
         {
@@ -711,8 +706,8 @@ public partial class MainPage : ContentPage
                 // Before the new request, the previous fix is written into the strings unrounded,
                 // with dots as decimal separators; the block below overwrites them once the new fix
                 // arrives.
-                mapLocation = "https://maps.google.com/?q=" + (location.Latitude).ToString(CultureInfo.InvariantCulture) + "," + location.Longitude.ToString(CultureInfo.InvariantCulture);
-                myLocation = string.Format(FormattableString.Invariant($"Latitude: {location.Latitude}, Longitude: {location.Longitude}"));
+                mapLocation = "https://maps.google.com/?q=" + location.Latitude.ToString(CultureInfo.InvariantCulture) + "," + location.Longitude.ToString(CultureInfo.InvariantCulture);
+                myLocation = FormattableString.Invariant($"Latitude: {location.Latitude}, Longitude: {location.Longitude}");
             }
 
 
@@ -724,11 +719,11 @@ public partial class MainPage : ContentPage
                 // Rounds to seven decimals and turns a decimal comma into a dot. Example: under a
                 // comma culture, 55.676123456 formats as 55,6761235, which would clash with the
                 // comma between latitude and longitude in the link; the result here is 55.6761235.
-                var l1 = (Math.Round(location.Latitude, 7).ToString() ?? "").Replace(",", ".");
-                var l2 = (Math.Round(location.Longitude, 7).ToString() ?? "").Replace(",", ".");
-                myLocation = string.Format("Latitude: " + l1 + ", Longitude: " + l2);
-                myLatitude = string.Format("Lat:" + l1);
-                myLongitude = string.Format("Lon:" + l2);
+                var l1 = Math.Round(location.Latitude, 7).ToString().Replace(",", ".");
+                var l2 = Math.Round(location.Longitude, 7).ToString().Replace(",", ".");
+                myLocation = "Latitude: " + l1 + ", Longitude: " + l2;
+                myLatitude = "Lat:" + l1;
+                myLongitude = "Lon:" + l2;
                 mapLocation = "https://maps.google.com/?q=" + l1 + "," + l2;
                 // Puts the same rounded coordinates into a maps link with a fixed zoom of 13.
                 SpecLocation = "https://www.google.com/maps/@" + l1 + "," + l2 + ",13z/data=!4m2!6m1!1s1_g-62OxKV4HdvmR9J0dQyh06kWb950c!5m1!1e4?entry=ttu&g_ep=EgoyMDI2MDMxOC4xIKXMDSoASAFQAw%3D%3D";
